@@ -55,11 +55,16 @@ namespace KNmDiasnBD
 
         /// <summary>
         /// Keeps both values so a later reconnect can rebuild the channel with the same arguments.
+        /// The channel it replaces is aborted, so a reconnect leaves no earlier session open.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((System.ServiceModel.IClientChannel)com).Abort();
+            }
             com = new KactusDiscovery.ServiceWrapper<IKNmDiasnWCF>(valueA, valueB).Channel;
         }
 

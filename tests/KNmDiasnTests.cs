@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
@@ -251,12 +252,14 @@ namespace KNmDiasnBD.Tests
             {
                 Sql(diasn, "CREATE TABLE RECON1 (id)");
                 Sql(diasn, "INSERT INTO RECON1 VALUES (5)");
+                ICommunicationObject dropped = (ICommunicationObject)typeof(KNmDiasn).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(diasn);
                 host.Close();
                 host = AppServer.Host.Start(Server, Service);
                 int recsOut;
                 object parameters = DBNull.Value;
                 object ownerData = null;
                 Assert.Equal("5", Text(diasn.AS_GetRecords("RECON1", -1, out recsOut, 0, null, ref parameters, ref ownerData)));
+                Assert.Equal(CommunicationState.Closed, dropped.State);
             }
         }
 
