@@ -32,8 +32,8 @@ namespace KNmDiasnBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_server;
+        private string g_service;
 
         /// <summary>
         /// Rebuilds the channel from the stored address values and then replays the last login, in
@@ -43,7 +43,7 @@ namespace KNmDiasnBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_service);
             // ProgramLogin returns 0 on communication or timeout failures, so a reconnect that
             // fails at the transport level is not caught here and surfaces on the retried call
             // instead.
@@ -57,15 +57,15 @@ namespace KNmDiasnBD
         /// Keeps both values so a later reconnect can rebuild the channel with the same arguments.
         /// The channel it replaces is aborted, so a reconnect leaves no earlier session open.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string service)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_server = server;
+            g_service = service;
             if (com != null)
             {
                 ((System.ServiceModel.IClientChannel)com).Abort();
             }
-            com = new KactusDiscovery.ServiceWrapper<IKNmDiasnWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<IKNmDiasnWCF>(server, service).Channel;
         }
 
         /// <summary>
