@@ -75,8 +75,6 @@ namespace KNmDiasnBD
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
             object objRetorno;
-            object objRetorno2;
-            object objRetorno3;
 
             try
             {
@@ -96,32 +94,32 @@ namespace KNmDiasnBD
             {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }
-            catch (System.ServiceModel.CommunicationException e)
+            catch (System.ServiceModel.CommunicationException)
             {
                 // Only one retry is made. Any exception from the reconnect or the second call
                 // leaves this method uncaught by the handlers below.
                 InicializaServer();
-                objRetorno2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (objRetorno2 == null)
+                objRetorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (objRetorno == null)
                 {
                     return System.DBNull.Value;
                 }
                 else
                 {
-                    return objRetorno2;
+                    return objRetorno;
                 }
             }
-            catch (TimeoutException e)
+            catch (TimeoutException)
             {
                 InicializaServer();
-                objRetorno3 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (objRetorno3 == null)
+                objRetorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (objRetorno == null)
                 {
                     return System.DBNull.Value;
                 }
                 else
                 {
-                    return objRetorno3;
+                    return objRetorno;
                 }
             }
             catch (System.Exception e)
@@ -138,9 +136,6 @@ namespace KNmDiasnBD
         {
             object[] vtParams = null;
             object objRetorno;
-
-            object objRetorno2;
-            object objRetorno3;
 
             // A null CommandText is sent as an empty string.
             if (CommandText == null)
@@ -179,19 +174,19 @@ namespace KNmDiasnBD
             {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }
-            catch (System.ServiceModel.CommunicationException e)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                objRetorno2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vtParams, ref OwnerData);
+                objRetorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vtParams, ref OwnerData);
                 Params = "";
-                return objRetorno2;
+                return objRetorno;
             }
-            catch (TimeoutException e)
+            catch (TimeoutException)
             {
                 InicializaServer();
-                objRetorno3 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vtParams, ref OwnerData);
+                objRetorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vtParams, ref OwnerData);
                 Params = "";
-                return objRetorno3;
+                return objRetorno;
             }
             catch (System.Exception e)
             {
@@ -209,9 +204,6 @@ namespace KNmDiasnBD
 
             object[] vtData;
 
-            object objRetorno;
-            object objRetorno2;
-
             if (!(Data is System.DBNull))
             {
                 vtData = (object[])Data;
@@ -224,20 +216,18 @@ namespace KNmDiasnBD
 
             try
             {
-                objRetorno = com.AS_DataRequest(ProviderName, vtData);
-                return objRetorno;
+                return com.AS_DataRequest(ProviderName, vtData);
             }
             catch (FaultException e)
             {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }
-            catch (System.ServiceModel.CommunicationException e)
+            catch (System.ServiceModel.CommunicationException)
             {
                 // A communication failure leads to one reconnect and one retry, but a timeout is
                 // not retried here, unlike the fetch and update calls.
                 InicializaServer();
-                objRetorno2 = com.AS_DataRequest(ProviderName, vtData);
-                return objRetorno2;
+                return com.AS_DataRequest(ProviderName, vtData);
             }
             catch (TimeoutException e)
             {
@@ -259,7 +249,7 @@ namespace KNmDiasnBD
             {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }
-            catch (System.ServiceModel.CommunicationException e)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -284,7 +274,7 @@ namespace KNmDiasnBD
             {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }
-            catch (System.ServiceModel.CommunicationException e)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -309,7 +299,7 @@ namespace KNmDiasnBD
             {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }
-            catch (System.ServiceModel.CommunicationException e)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -521,8 +511,7 @@ namespace KNmDiasnBD
             try
             {
                 object[] vtDataIN = (object[])pDataIN;
-                int vinRet = com.GenerarRMT(vtDataIN);
-                return vinRet;
+                return com.GenerarRMT(vtDataIN);
             }
             catch (FaultException ex)
             {
@@ -588,23 +577,21 @@ namespace KNmDiasnBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException e)
+            catch (CommunicationException)
             {
                 InicializaServer();
-                object[] vtpDataIN2 = (object[])pDataIN;
-                object[] vtpDataOUT2;
-                int vinRETURN2 = com.EjecutarSQL(vtpDataIN2, out vtpDataOUT2, out pStError);
-                pDataOUT = vtpDataOUT2;
-                return vinRETURN2;
+                vtpDataIN = (object[])pDataIN;
+                vinRETURN = com.EjecutarSQL(vtpDataIN, out vtpDataOUT, out pStError);
+                pDataOUT = vtpDataOUT;
+                return vinRETURN;
             }
-            catch (TimeoutException e)
+            catch (TimeoutException)
             {
                 InicializaServer();
-                object[] vtpDataIN3 = (object[])pDataIN;
-                object[] vtpDataOUT3;
-                int vinRETURN3 = com.EjecutarSQL(vtpDataIN3, out vtpDataOUT3, out pStError);
-                pDataOUT = vtpDataOUT3;
-                return vinRETURN3;
+                vtpDataIN = (object[])pDataIN;
+                vinRETURN = com.EjecutarSQL(vtpDataIN, out vtpDataOUT, out pStError);
+                pDataOUT = vtpDataOUT;
+                return vinRETURN;
             }
             catch (Exception ex)
             {
